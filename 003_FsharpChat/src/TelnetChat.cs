@@ -1,0 +1,103 @@
+using System;
+using ChatBOContract;
+using De.Mud.Telnet;
+
+namespace Fsharp.Chat {
+
+    public static class ChatBOTelnet {
+  internal static bool IsUserLine(string element) {
+    if (element == null) {
+      return false;
+    }
+    return element.Trim().Length >= 2;
+  }
+
+  internal static User ParseUser(string element) {
+    string name = element.Trim().Substring(1, element.Trim().Length - 1).Trim();
+    while (name.StartsWith("*")) {
+      name = name.Substring(1, name.Length - 1).Trim();
+    }
+    return new User(name);
+  }
+
+  [Serializable]
+  public class TelnetClient : IChatClient {
+    internal TelnetWrapper _telnet;
+    internal string _host;
+    internal int _port;
+    internal DataAvailable _dataAvailableFunc;
+    internal UsersAvailable _usersAvailableFunc;
+    internal OnDisconnected _disconnectedFunc;
+
+    internal TelnetWrapper telnet {
+      get { return _telnet; }
+    }
+
+    internal string host {
+      get { return _host; }
+    }
+
+    internal int port {
+      get { return _port; }
+    }
+
+    internal DataAvailable dataAvailableFunc {
+      get { return _dataAvailableFunc; }
+      set { _dataAvailableFunc = value; }
+    }
+
+    internal UsersAvailable usersAvailableFunc {
+      get { return _usersAvailableFunc; }
+      set { _usersAvailableFunc = value; }
+    }
+
+    internal OnDisconnected disconnectedFunc {
+      get { return _disconnectedFunc; }
+      set { _disconnectedFunc = value; }
+    }
+
+    public bool IsGetUsersMessage(string msg) { return msg != null && msg.StartsWith("*") && msg.Contains("\n") && !msg.Contains("renamed to") && !msg.Contains("left the chat") && !msg.Contains("join the chat"); }
+
+    DataAvailable IChatClient.DataAvailableFunc {
+      get { return _dataAvailableFunc; }
+      set { dataAvailableFunc = value; }
+    }
+
+    UsersAvailable IChatClient.UsersAvailableFunc {
+      get { return _usersAvailableFunc; }
+      set { usersAvailableFunc = value; }
+    }
+
+    OnDisconnected IChatClient.DisconnectedFunc {
+      get { return _disconnectedFunc; }
+      set { disconnectedFunc = value; }
+    }
+
+    void IChatClient.Connect() {
+      _telnet.Connect(_host, _port);
+      _telnet.Receive();
+    }
+
+    void IChatClient.SendMessage(string messageToSend) {
+      _telnet.Send(string.Concat(messageToSend, ((TelnetProtocolHandler)_telnet).CRLF));
+    }
+
+    void IChatClient.CallGetUsers() {
+      _telnet.Send(string.Concat("/users", ((TelnetProtocolHandler)_telnet).CRLF));
+    }
+
+    void IChatClient.CallRename(string newNickName) {
+      _telnet.Send(string.Concat(string.Concat("/nick ", newNickName), ((TelnetProtocolHandler)_telnet).CRLF));
+    }
+
+    bool IChatClient.IsSystemMessage(string msg) {
+      return msg != null && msg.StartsWith("*");
+    }
+
+    void IChatClient.Disconnect() {
+      _telnet.Disconnect();
+    }
+  }
+
+      }
+}
