@@ -1,7 +1,8 @@
 namespace Fsharp.Chat
 {
     using System;
-    public static class ChatBOContract
+    using Microsoft.FSharp.Collections;
+    namespace ChatBOContract
     {
         [System.SerializableAttribute()]
         public class User
@@ -12,6 +13,30 @@ namespace Fsharp.Chat
             {
                 this._nickName = nickName;
             }
+
+            public string nickName
+            {
+                get { return this._nickName; }
+            }
+        }
+
+        public delegate void DataAvailable(string data);
+
+        public delegate void UsersAvailable(FSharpList<User> users);
+
+        public delegate void OnDisconnected();
+
+        public interface IChatClient
+        {
+            DataAvailable DataAvailableFunc { get; set; }
+            UsersAvailable UsersAvailableFunc { get; set; }
+            OnDisconnected DisconnectedFunc { get; set; }
+            void Connect();
+            void SendMessage(string messageToSend);
+            void CallGetUsers();
+            void CallRename(string newNickName);
+            bool IsSystemMessage(string msg);
+            void Disconnect();
         }
     }
 }

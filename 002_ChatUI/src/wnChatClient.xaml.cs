@@ -78,7 +78,7 @@ namespace ChatUI
             ), DispatcherPriority.DataBind);
         }
 
-        private void UsersAvailable(Microsoft.FSharp.Collections.List<User> users)
+        private void UsersAvailable(Microsoft.FSharp.Collections.FSharpList<User> users)
         {
             this.Dispatcher.BeginInvoke(
                 new System.Action(() =>

@@ -1,6 +1,8 @@
 using System;
-using ChatBOContract;
+using System.Linq;
+using Fsharp.Chat.ChatBOContract;
 using De.Mud.Telnet;
+using Microsoft.FSharp.Collections;
 
 namespace Fsharp.Chat {
 
@@ -28,6 +30,25 @@ namespace Fsharp.Chat {
     internal DataAvailable _dataAvailableFunc;
     internal UsersAvailable _usersAvailableFunc;
     internal OnDisconnected _disconnectedFunc;
+
+    public TelnetClient(string host, int port, DataAvailable dataAvailableFunc, UsersAvailable usersAvailableFunc, OnDisconnected disconnectedFunc) {
+      _host = host;
+      _port = port;
+      _dataAvailableFunc = dataAvailableFunc;
+      _usersAvailableFunc = usersAvailableFunc;
+      _disconnectedFunc = disconnectedFunc;
+      _telnet = new TelnetWrapper();
+      _telnet.DataAvailable += OnDataAvailable;
+      _telnet.Disconnected += () => _disconnectedFunc();
+    }
+
+    internal void OnDataAvailable(string msg) {
+      if (IsGetUsersMessage(msg)) {
+        _usersAvailableFunc(ListModule.OfSeq(msg.Split('\n').Where(IsUserLine).Select(ParseUser)));
+      } else {
+        _dataAvailableFunc(msg);
+      }
+    }
 
     internal TelnetWrapper telnet {
       get { return _telnet; }
