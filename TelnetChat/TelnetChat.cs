@@ -100,15 +100,15 @@ namespace Fsharp.Chat {
     }
 
     void IChatClient.SendMessage(string messageToSend) {
-      _telnet.Send(string.Concat(messageToSend, ((TelnetProtocolHandler)_telnet).CRLF));
+      _telnet.Send(string.Concat(messageToSend, _telnet.CRLF));
     }
 
     void IChatClient.CallGetUsers() {
-      _telnet.Send(string.Concat("/users", ((TelnetProtocolHandler)_telnet).CRLF));
+      _telnet.Send(string.Concat("/users", _telnet.CRLF));
     }
 
     void IChatClient.CallRename(string newNickName) {
-      _telnet.Send(string.Concat(string.Concat("/nick ", newNickName), ((TelnetProtocolHandler)_telnet).CRLF));
+      _telnet.Send(string.Concat("/nick ", newNickName, _telnet.CRLF));
     }
 
     bool IChatClient.IsSystemMessage(string msg) {

@@ -12,17 +12,14 @@ using System.Threading;
 
 namespace De.Mud.Telnet
 {
-    public class TelnetProtocolHandler
+    public class TelnetWrapper
     {
+        private TcpClient client;
+
         public string CRLF
         {
             get { return "\r\n"; }
         }
-    }
-
-    public class TelnetWrapper : TelnetProtocolHandler
-    {
-        private TcpClient client;
 
         public event Action<string> DataAvailable;
 
