@@ -4,7 +4,7 @@ namespace Fsharp.Chat
     using Microsoft.FSharp.Collections;
     namespace ChatBOContract
     {
-        [System.SerializableAttribute()]
+        [Serializable]
         public class User
         {
 
