@@ -62,7 +62,7 @@ namespace ChatUI
                         // message becomes empty, and the length check stops Substring from
                         // throwing on shorter input.
                         if (data.Length >= 2)
-                            data = data.Substring(2, data.Length - 2);
+                            data = data.Substring(2);
                     }
                     else
                     {

@@ -15,9 +15,9 @@ namespace Fsharp.Chat {
   }
 
   internal static User ParseUser(string element) {
-    string name = element.Trim().Substring(1, element.Trim().Length - 1).Trim();
+    string name = element.Trim().Substring(1).Trim();
     while (name.StartsWith("*")) {
-      name = name.Substring(1, name.Length - 1).Trim();
+      name = name.Substring(1).Trim();
     }
     return new User(name);
   }
